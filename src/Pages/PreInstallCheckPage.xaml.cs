@@ -119,7 +119,7 @@ namespace LanraVio.Pages
                             // Only product codes that parse as a GUID reach msiexec; others are
                             // silently skipped. A non-zero exit code is logged but does not stop
                             // the loop.
-                            int rc = await runner.RunAsync("msiexec", $"/x {office.ProductCode} /qb", waitForExit: true);
+                            int rc = await runner.RunAsync("msiexec", $"/x {office.ProductCode} /qb", redirectOutput: true);
                             AppendLog($"MSI exit code: {rc}");
                         }
                     }
