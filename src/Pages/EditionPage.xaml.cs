@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using LanraVio.Models;
@@ -30,15 +31,17 @@ public partial class EditionPage : Page, IWizardPage
     {
         EditionPanel.Children.Clear();
 
+        // Only one card is checked: the saved edition's when present, else the first. The cards are
+        // not yet in one tree, so checking a second one would not uncheck the first.
+        int saved = Array.FindIndex(_editions, ed => _config.Edition != null && _config.Edition.ProductId == ed.ProductId);
+
         for (int i = 0; i < _editions.Length; i++)
         {
             var ed = _editions[i];
-            // The first card is always checked, then a card matching the saved edition is checked
-            // later in the same group, so the saved choice wins when present.
             var rb = new RadioButton
             {
                 GroupName = "Edition",
-                IsChecked = i == 0 || (_config.Edition != null && _config.Edition.ProductId == ed.ProductId),
+                IsChecked = i == Math.Max(saved, 0),
                 Style = (Style)FindResource("CardRadioButton"),
                 Margin = new Thickness(0, 0, 0, 10),
                 Tag = i
