@@ -15,6 +15,11 @@ namespace LanraVio.Models
         public string Architecture { get; set; } = "64";
         public string Language { get; set; } = "hu-hu";
         public List<string> ExcludedApps { get; set; } = new List<string>();
+        /// <summary>
+        /// True once the config page has saved its app checkboxes (MSI installs show none); that
+        /// choice may exclude nothing.
+        /// </summary>
+        public bool AppsChosen { get; set; }
         public string ProductKey { get; set; }
 
         /// <summary>

@@ -74,9 +74,9 @@ public partial class ConfigPage : Page, IWizardPage
         {
             foreach (var (id, label, defaultChecked, minLicense) in ExcludableApps.Apps)
             {
-                // With saved exclusions the earlier choice wins; with none, each app's default is
-                // used.
-                bool isIndividuallyChecked = _config.ExcludedApps.Count > 0
+                // Once this page has saved a choice, it wins, even with no exclusions; before
+                // that, each app's default is used.
+                bool isIndividuallyChecked = _config.AppsChosen
                     ? !_config.ExcludedApps.Contains(id)
                     : defaultChecked;
 
@@ -115,6 +115,7 @@ public partial class ConfigPage : Page, IWizardPage
 
         // The list is rebuilt from scratch; unchecked and disabled boxes both count as excluded.
         _config.ExcludedApps.Clear();
+        _config.AppsChosen = _appCheckBoxes.Count > 0;
         foreach (var cb in _appCheckBoxes)
         {
             if (!(cb.IsChecked == true) || !cb.IsEnabled)
