@@ -287,8 +287,11 @@ namespace LanraVio.Pages
                 OutputText.Text += activateOutput;
 
                 // On success the cards are rebuilt, which replaces this button. That is why it is
-                // restored only in the catch block.
+                // restored only in the catch block. The refresh clears the box, so this run's log
+                // is put back above the status output.
+                var log = OutputText.Text;
                 await RefreshStatus();
+                OutputText.Text = log + "\n" + OutputText.Text;
             }
             catch (Exception ex)
             {
