@@ -60,10 +60,17 @@ public class ProcessRunner
     public async Task<string> RunAndCaptureAsync(string fileName, string arguments)
     {
         var sb = new StringBuilder();
-        // The handler is added on every call and never removed, so later runs on this instance
-        // keep appending to earlier builders.
-        OutputReceived += line => sb.AppendLine(line);
-        await RunAsync(fileName, arguments, redirectOutput: true);
+        // The handler is removed after the run, so a later run on this instance starts afresh.
+        Action<string> handler = line => sb.AppendLine(line);
+        OutputReceived += handler;
+        try
+        {
+            await RunAsync(fileName, arguments, redirectOutput: true);
+        }
+        finally
+        {
+            OutputReceived -= handler;
+        }
         return sb.ToString();
     }
 }
