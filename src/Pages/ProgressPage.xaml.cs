@@ -394,8 +394,8 @@ namespace LanraVio.Pages
             AppendLog(actResult);
 
             // Success is recognised from the script output text in English or Hungarian; any other
-            // wording leaves the button enabled for a retry.
-            if (actResult.Contains("successful") || actResult.Contains("sikeres"))
+            // wording, "unsuccessful" too, leaves the button enabled for a retry.
+            if ((actResult.Contains("successful") && !actResult.Contains("unsuccessful")) || actResult.Contains("sikeres"))
             {
                 BtnActivateNow.Content = "Aktiválva ✓";
                 AppendLog("Az Office sikeresen aktiválva!");
