@@ -84,8 +84,7 @@ public class LicenseManager
     }
 
     /// <summary>
-    /// A new runner per call, since RunAndCaptureAsync keeps appending to earlier captures on the
-    /// same instance.
+    /// Runs ospp.vbs through cscript with one option, on a new runner per call.
     /// </summary>
     private Task<string> RunOsppAsync(string option) =>
         new ProcessRunner().RunAndCaptureAsync("cscript", $"//Nologo \"{OsppPath}\" {option}");
