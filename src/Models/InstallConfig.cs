@@ -105,7 +105,7 @@ namespace LanraVio.Models
     /// </summary>
     public static class ExcludableApps
     {
-        public static readonly (string Id, string Name, bool DefaultExcluded, string Availability)[] Apps = new[]
+        public static readonly (string Id, string Name, bool DefaultChecked, string Availability)[] Apps = new[]
         {
             ("Word", "Word", true, "all"),
             ("Excel", "Excel", true, "all"),
