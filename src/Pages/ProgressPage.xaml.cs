@@ -130,11 +130,11 @@ namespace LanraVio.Pages
                     // amount is shown and the bar stays indeterminate.
                     if (total > 0)
                     {
-                        var telMb = total / 1024 / 1024;
+                        var totalMb = total / 1024 / 1024;
                         // Multiplying before dividing keeps precision, e.g. 300 MB of 600 MB gives
                         // 50; the long product only overflows far beyond real file sizes.
                         var pct = (int)(received * 100 / total);
-                        DownloadInfo.Text = $"{recMb} MB / {telMb} MB ({pct}%)";
+                        DownloadInfo.Text = $"{recMb} MB / {totalMb} MB ({pct}%)";
                         MainProgress.IsIndeterminate = false;
                         MainProgress.Value = pct;
                     }
