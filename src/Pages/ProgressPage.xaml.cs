@@ -307,11 +307,8 @@ namespace LanraVio.Pages
             };
             foreach (var (name, exe) in apps)
             {
-                // Maps the display name to the ExcludedApps identifier; here the two are
-                // identical.
-                var appId = name == "Word" ? "Word" : name == "Excel" ? "Excel"
-                    : name == "PowerPoint" ? "PowerPoint" : name == "Outlook" ? "Outlook" : "";
-                if (_config.ExcludedApps.Contains(appId))
+                // The display name is also the app's ExcludedApps identifier.
+                if (_config.ExcludedApps.Contains(name))
                     continue;
 
                 var btn = new Button
