@@ -10,12 +10,12 @@ using LanraVio.Models;
 
 namespace LanraVio.Pages
 {
+    /// <summary>
+    /// Page shown before installation; lists detected suites and removes the checked ones, then
+    /// always hands off to the main window's install step.
+    /// </summary>
     public partial class PreInstallCheckPage : Page
     {
-        /// <summary>
-        /// Page shown before installation; lists detected suites and removes the checked ones, then
-        /// always hands off to the main window's install step.
-        /// </summary>
         private readonly MainWindow _main;
         private List<InstalledOffice> _detected;
 

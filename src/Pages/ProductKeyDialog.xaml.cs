@@ -7,12 +7,12 @@ using System.Windows.Input;
 
 namespace LanraVio.Pages
 {
+    /// <summary>
+    /// Modal-style key entry overlay; ShowAsync completes with the dashed upper-case key, or
+    /// null on cancel or backdrop click.
+    /// </summary>
     public partial class ProductKeyDialog : UserControl
     {
-        /// <summary>
-        /// Modal-style key entry overlay; ShowAsync completes with the dashed upper-case key, or
-        /// null on cancel or backdrop click.
-        /// </summary>
         private TaskCompletionSource<string> _tcs;
         private readonly TextBox[] _keyBoxes;
         /// <summary>

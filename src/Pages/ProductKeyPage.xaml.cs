@@ -6,12 +6,12 @@ using LanraVio.Models;
 
 namespace LanraVio.Pages
 {
+    /// <summary>
+    /// Wizard page that stores the key in the shared config on Validate; an empty key means
+    /// none.
+    /// </summary>
     public partial class ProductKeyPage : Page, IWizardPage
     {
-        /// <summary>
-        /// Wizard page that stores the key in the shared config on Validate; an empty key means
-        /// none.
-        /// </summary>
         private readonly MainWindow _main;
         private readonly InstallConfig _config;
         private readonly TextBox[] _keyBoxes;
